@@ -32,7 +32,7 @@ namespace OBRONIX.Updater {
                 foreach (string filePath in updateFiles) {
                     while (true) {
                         try {
-                            File.Copy(filePath, appFolder + filePath.Substring(filePath.LastIndexOf("\\", StringComparison.Ordinal) + 1), true);
+                            File.Copy(filePath, appFolder + Path.GetFileName(filePath), true);
                             break;
                         } catch (IOException) {
                             // ignored
