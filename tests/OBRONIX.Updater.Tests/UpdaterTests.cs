@@ -42,6 +42,12 @@ namespace OBRONIX.Updater.Tests {
             }
         }
 
+        private void AssertUpdatedAndStarted(string folder, string result) {
+            Assert.Equal("update", File.ReadAllText(folder + "data.txt"));
+            Assert.False(Directory.Exists(update));
+            Assert.Contains("OBRONIX Advisor started from " + folder, result);
+        }
+
         [Fact]
         public void RegisteredInstallIsUpdatedAndStarted() {
             string install = root + "install/";
@@ -51,20 +57,12 @@ namespace OBRONIX.Updater.Tests {
             File.WriteAllText(key + "values.xml", "<values><value name=\"DisplayName\" type=\"string\">OBRONIX Advisor 2</value>"
                 + "<value name=\"InstallLocation\" type=\"string\">" + install + "</value></values>");
 
-            string result = Run(true, "update");
-
-            Assert.Equal("update", File.ReadAllText(install + "data.txt"));
-            Assert.False(Directory.Exists(update));
-            Assert.Contains("OBRONIX Advisor started from " + install, result);
+            AssertUpdatedAndStarted(install, Run(true, "update"));
         }
 
         [Fact]
         public void WithoutRegisteredInstallItsOwnFolderIsUpdated() {
-            string result = Run(true, "update");
-
-            Assert.Equal("update", File.ReadAllText(app + "data.txt"));
-            Assert.False(Directory.Exists(update));
-            Assert.Contains("OBRONIX Advisor started from " + app, result);
+            AssertUpdatedAndStarted(app, Run(true, "update"));
         }
 
         [Fact]
