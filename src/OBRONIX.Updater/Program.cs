@@ -13,7 +13,7 @@ namespace OBRONIX.Updater {
                 }
 
                 string appFolder;
-                string obronixApp = GetApplictionInstalled("OBRONIX Advisor");
+                string obronixApp = GetApplicationInstalled("OBRONIX Advisor");
 
                 if (obronixApp == "") {
                     appFolder = AppDomain.CurrentDomain.BaseDirectory;
@@ -47,7 +47,7 @@ namespace OBRONIX.Updater {
             }
         }
 
-        private static string GetApplictionInstalled(string pName) {           
+        private static string GetApplicationInstalled(string pName) {
             String subKeyName = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
 
             String sResult = ExistsInSubKey(Registry.CurrentUser, subKeyName, "DisplayName", pName);
